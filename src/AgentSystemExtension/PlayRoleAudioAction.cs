@@ -21,7 +21,11 @@ namespace AgentSystemExtension
 
         public PlayRoleAudioAction(GameObject owner) : base(owner)
         {
-
+            m_Audio = owner.GetComponentInChildren<AudioSource>();
+            if (m_Audio == null)
+            {
+                m_Audio = owner.AddComponent<AudioSource>();
+            }
         }
 
         protected override void OnStart()
@@ -41,7 +45,10 @@ namespace AgentSystemExtension
 
         private void PlayAudioClip(AudioClip clip, bool isLoop)
         {
-
+            m_Audio.clip = clip;
+            m_Audio.loop = isLoop;
+            m_Audio.Play();
+            _lastPlayState = true;
         }
 
         private void PlayAudio(string resId, bool isLoop)

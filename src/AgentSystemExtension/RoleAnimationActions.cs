@@ -53,7 +53,8 @@ namespace AgentSystemExtension
 
         public void PlayAnimationClip(AnimationClip clip)
         {
-
+            bodyAnim = clip;
+            PlayState("Body", 0, clip, 0f);
         }
 
         public void PlayMorphAnimation(string resId)
@@ -79,16 +80,42 @@ namespace AgentSystemExtension
 
         public void SampleAnimationClip(AnimationClip clip, float time)
         {
-
+            bodyAnim = clip;
+            PlayState("Body", 0, clip, time / clip.length);
+            m_Animator?.Update(0f);
         }
 
         public void PlayMorphAnimation(AnimationClip clip)
         {
+            faceAnim = clip;
+            PlayState("Face", 1, clip, 0f);
         }
 
         public void SampleMorphAnimationClip(AnimationClip clip, float time)
         {
+            faceAnim = clip;
+            PlayState("Face", 1, clip, time / clip.length);
+            m_Animator?.Update(0f);
+        }
 
+        /// <summary>
+        /// Puts clip in place of the placeholder clip of that state and plays the state on layer at
+        /// normalizedTime. The Animator's controller is wrapped in ovController on first use.
+        /// </summary>
+        private void PlayState(string state, int layer, AnimationClip clip, float normalizedTime)
+        {
+            if (m_Animator == null)
+            {
+                Debug.Log("Character not find");
+                return;
+            }
+            if (ovController == null)
+            {
+                ovController = new AnimatorOverrideController(m_Animator.runtimeAnimatorController);
+                m_Animator.runtimeAnimatorController = ovController;
+            }
+            ovController[state] = clip;
+            m_Animator.Play(state, layer, normalizedTime);
         }
     }
 }

@@ -55,6 +55,7 @@ namespace AgentSystemExtension
 
         public ActionOperation PlayAudioClip(AudioClip clip, bool isLoop)
         {
+            m_PlayAudio.GetParam<PlayRoleAudioAction.Param>().resId = null;
             m_PlayAudio.GetParam<PlayRoleAudioAction.Param>().clip = clip;
             m_PlayAudio.GetParam<PlayRoleAudioAction.Param>().isLoop = isLoop;
             return m_PlayAudio.Play();

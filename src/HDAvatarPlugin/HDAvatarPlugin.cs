@@ -68,7 +68,7 @@ namespace HDAvatarPlugin
               {
                   UnityEngine.Debug.Log("Init sccuess!");
                   MessageHelper.BroadcastMsg("HDAvatarPlugin_InitModuleFinished", result);
-              }, isDebugRoleTime, true, true, pipType, env, null, isCheckResouceUpdate);
+              }, isDebugRoleTime, true, true, pipType, env, initResMgrInfo, isCheckResouceUpdate);
         }
 
         /// <summary>
@@ -188,8 +188,7 @@ namespace HDAvatarPlugin
                     {
                         loadFinished(isSuccess, role == null ? null : role.gameObject);
                     }
-                    progess.updateFunc = loadProgress;
-                });
+                }, isAssembleNow);
             }
             else
             {
@@ -199,9 +198,10 @@ namespace HDAvatarPlugin
                     {
                         loadFinished(isSuccess, role == null ? null : role.gameObject);
                     }
-                    progess.updateFunc = loadProgress;
-                });
+                }, isAssembleNow);
             }
+            // Hooked as soon as LoadRole returns, so that every progress report reaches loadProgress.
+            progess.updateFunc = loadProgress;
         }
         // 是否是有效的资源id
         private bool IsValidGuid(string resID)
