@@ -31,12 +31,8 @@ namespace AgentSystemAction
         private bool finishWithCoroutine;
         private ActionStatus status;
 
-        public GOAsyncActionBase(GameObject owner)
-        {
-            Owner = owner;
-        }
-
-        public GameObject Owner { get; }
+        /// <summary>owner is the object the action works on; the subclasses keep what they need of it.</summary>
+        public GOAsyncActionBase(GameObject owner) { }
 
         public ActionStatus Status
         {

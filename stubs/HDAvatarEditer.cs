@@ -108,21 +108,20 @@ namespace HDAvatarEditer
     {
         public static Progress LoadRole(ResId resId, int lod, bool isRestore, Action<bool, CharacterBase, List<string>> finished, bool isAssembleNow = false)
         {
-            Progress progress = LoadRole(resId.Id, lod, isRestore, finished, isAssembleNow, out Character role);
-            role.ResId = resId;
-            return progress;
+            return LoadRole(resId.Id, resId, lod, isRestore, finished, isAssembleNow);
         }
 
         public static Progress LoadRole(string roleName, int lod, bool isRestore, Action<bool, CharacterBase, List<string>> finished, bool isAssembleNow = false)
         {
-            return LoadRole(roleName, lod, isRestore, finished, isAssembleNow, out _);
+            return LoadRole(roleName, null, lod, isRestore, finished, isAssembleNow);
         }
 
         /// <summary>Builds the role with an Animator whose controller holds the placeholder clips "Body" and "Face".</summary>
-        private static Progress LoadRole(string roleName, int lod, bool isRestore, Action<bool, CharacterBase, List<string>> finished, bool isAssembleNow, out Character role)
+        private static Progress LoadRole(string roleName, ResId resId, int lod, bool isRestore, Action<bool, CharacterBase, List<string>> finished, bool isAssembleNow)
         {
             var obj = new GameObject(roleName);
-            Character character = role = obj.AddComponent<Character>();
+            Character character = obj.AddComponent<Character>();
+            character.ResId = resId;
             character.CharacterSerializedata = new CharacterInfo { RoleName = roleName };
             character.Lod = lod;
             character.IsRestore = isRestore;
