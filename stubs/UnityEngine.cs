@@ -114,7 +114,7 @@ namespace UnityEngine
     }
 
     /// <summary>Reads a jar:file://archive!/entry URL from that zip archive, done when constructed.</summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         public WWW(string url)
         {
@@ -135,6 +135,11 @@ namespace UnityEngine
 
         public bool isDone { get; }
         public string text { get; } = "";
+
+        /// <summary>The archive is read and closed in the constructor, so nothing is left to release.</summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class AudioClip : Object

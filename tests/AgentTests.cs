@@ -189,6 +189,9 @@ namespace Tests
             Assert.IsType<AnimatorOverrideController>(animator.runtimeAnimatorController);
             Assert.Equal("Wave", Assert.Single(animator.GetCurrentAnimatorClipInfo(0)).clip.name);
             Assert.Equal(0f, animator.GetCurrentAnimatorStateInfo(0).normalizedTime);
+
+            // A role without an Animator is left alone.
+            AgentWith(new GameObject("NoAnimator"), "AgentComponent_RoleAnimation").CallFunction("PlayAnimation", "wave-id");
         }
 
         [Fact]

@@ -39,8 +39,7 @@ namespace AgentSystemExtension
         }
 
         /// <summary>
-        /// The play and sample methods below call m_Actions without a null check, so they depend on
-        /// the owner having an Animator.
+        /// The play and sample methods below do nothing while the owner has no Animator.
         /// </summary>
         [AgentAttriInFunction(LuaAccess = LUAACCESSTYPE.ACCESS, FuncNetPro = FUNCNETPRO.LOCAL)]
         public void PlayAnimationClip(AnimationClip clip)
@@ -51,7 +50,7 @@ namespace AgentSystemExtension
                 Debug.Log("Animation agent obj not find");
                 return;
             }
-            m_Actions.PlayAnimationClip(clip);
+            m_Actions?.PlayAnimationClip(clip);
         }
 
         [AgentAttriInFunction(LuaAccess = LUAACCESSTYPE.ACCESS, FuncNetPro = FUNCNETPRO.LOCAL)]
@@ -64,7 +63,7 @@ namespace AgentSystemExtension
             }
             // Loading by resId is asynchronous, so the clip starts after this call has already
             // returned.
-            m_Actions.PlayAnimation(resId);
+            m_Actions?.PlayAnimation(resId);
         }
 
         [AgentAttriInFunction(LuaAccess = LUAACCESSTYPE.ACCESS, FuncNetPro = FUNCNETPRO.LOCAL)]
@@ -75,7 +74,7 @@ namespace AgentSystemExtension
                 Debug.Log("Animation agent obj not find");
                 return;
             }
-            m_Actions.PlayMorphAnimation(resId);
+            m_Actions?.PlayMorphAnimation(resId);
         }
 
         [AgentAttriInFunction(LuaAccess = LUAACCESSTYPE.ACCESS, FuncNetPro = FUNCNETPRO.LOCAL)]
@@ -86,7 +85,7 @@ namespace AgentSystemExtension
                 Debug.Log("Animation agent obj not find");
                 return;
             }
-            m_Actions.PlayMorphAnimation(clip);
+            m_Actions?.PlayMorphAnimation(clip);
         }
 
         [AgentAttriInFunction(LuaAccess = LUAACCESSTYPE.ACCESS, FuncNetPro = FUNCNETPRO.LOCAL)]
@@ -97,7 +96,7 @@ namespace AgentSystemExtension
                 Debug.Log("Animation agent obj not find");
                 return;
             }
-            m_Actions.SampleAnimationClip(clip, time);
+            m_Actions?.SampleAnimationClip(clip, time);
         }
 
         [AgentAttriInFunction(LuaAccess = LUAACCESSTYPE.ACCESS, FuncNetPro = FUNCNETPRO.LOCAL)]
@@ -108,7 +107,7 @@ namespace AgentSystemExtension
                 Debug.Log("Animation agent obj not find");
                 return;
             }
-            m_Actions.SampleMorphAnimationClip(clip, time);
+            m_Actions?.SampleMorphAnimationClip(clip, time);
         }
 
     }

@@ -245,6 +245,7 @@ namespace HDAvatarPlugin
                 //因为下面的www.text 是读取完成之后才能使用，所以采用循环的方式等待读取完成  
                 while (!www.isDone) { }
                 strFromJson = www.text;
+                www.Dispose();
             }
             else
             {
