@@ -58,15 +58,14 @@ namespace AgentSystemExtension
             VLResFactory.ResFactory.Instance.GetAssetFile(resId, (DownloadData x) => {
                 VLResFactory.ResFactory.Instance.LoadRes(LoaderResType.Audio, resId, (baseData) =>
                 {
-                    var lo = baseData.Get();
-                    AudioClip plugIn = lo as AudioClip;
-                    if (plugIn == null)
+                    AudioClip audioClip = baseData.Get() as AudioClip;
+                    if (audioClip == null)
                     {
                         Debug.LogWarning("return Audio Source is unvalird: res:" + resId);
                     }
                     else
                     {
-                        PlayAudioClip(plugIn, isLoop);
+                        PlayAudioClip(audioClip, isLoop);
                     }
                 });
             }, null);
