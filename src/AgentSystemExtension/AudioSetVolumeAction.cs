@@ -60,10 +60,10 @@ namespace AgentSystemExtension
 
         IEnumerator SetVolumeC(AudioSource audioSource, float vol, float time)
         {
-            float ti = 0;
+            float elapsed = 0;
             float curVol = audioSource.volume;
             float deltaVolume = vol - curVol;
-            while (time > ti)
+            while (time > elapsed)
             {
                 yield return null;
                 // This is a linear ramp. Going from 0.2 to 0.8 over 2 s adds 0.3 per second,
@@ -71,7 +71,7 @@ namespace AgentSystemExtension
                 curVol += deltaVolume / time * Time.deltaTime;
                 curVol = Mathf.Clamp(curVol, 0, 1);
                 audioSource.volume = curVol;
-                ti += Time.deltaTime;
+                elapsed += Time.deltaTime;
             }
             // The last frame can overshoot the target, so the volume is snapped to the exact
             // target.
