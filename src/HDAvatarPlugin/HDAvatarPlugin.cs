@@ -177,13 +177,13 @@ namespace HDAvatarPlugin
                     }
                 }
             }
-            HDAvatarEditer.Progress progess = null;
+            HDAvatarEditer.Progress progress = null;
             // A GUID-shaped buildParam is loaded as a resource id. Anything else is treated as a
             // role name.
             if (IsValidGuid(buildParam))
             {
                 ResId resid = new ResId(buildParam, resName: "", resType: RESTYPE.Texture.ToString());
-                progess = CharacterFactory.LoadRole(resid, Lod, isRestore, (bool isSuccess, CharacterBase role, List<string> errMsg) =>{
+                progress = CharacterFactory.LoadRole(resid, Lod, isRestore, (bool isSuccess, CharacterBase role, List<string> errMsg) =>{
                     if (loadFinished != null)
                     {
                         loadFinished(isSuccess, role == null ? null : role.gameObject);
@@ -192,7 +192,7 @@ namespace HDAvatarPlugin
             }
             else
             {
-                progess = CharacterFactory.LoadRole(buildParam, Lod, isRestore, (bool isSuccess, CharacterBase role, List<string> errMsg) =>
+                progress = CharacterFactory.LoadRole(buildParam, Lod, isRestore, (bool isSuccess, CharacterBase role, List<string> errMsg) =>
                 {
                     if (loadFinished != null)
                     {
@@ -201,7 +201,7 @@ namespace HDAvatarPlugin
                 }, isAssembleNow);
             }
             // Hooked as soon as LoadRole returns, so that every progress report reaches loadProgress.
-            progess.updateFunc = loadProgress;
+            progress.updateFunc = loadProgress;
         }
         // 是否是有效的资源id
         private bool IsValidGuid(string resID)
@@ -213,8 +213,7 @@ namespace HDAvatarPlugin
             // Accepts 8 hex digits, three hyphen-led groups of 4, then a hyphen and 12, in either
             // case. Braced or unhyphenated forms fail and fall through to the role-name path.
             const string pattern = "^[0-9a-f]{8}(-[0-9a-f]{4}){3}-[0-9a-f]{12}$";
-            var match = Regex.Match(resID, pattern, RegexOptions.IgnoreCase);//忽略大小写
-            return match.Success;
+            return Regex.Match(resID, pattern, RegexOptions.IgnoreCase).Success;//忽略大小写
         }
         /// <summary>
         /// 将登入信息从json文件读取出来
