@@ -54,12 +54,10 @@ namespace HDAvatarEditer
         public ResId(string resId, string resName, string resType)
         {
             Id = resId;
-            Name = resName;
             Type = resType;
         }
 
         public string Id { get; }
-        public string Name { get; }
         public string Type { get; }
     }
 

@@ -55,6 +55,7 @@ namespace Tests
             Assert.Equal(2, (int)handle.Env);
             Assert.Equal("player", handle.Account.Value.StrUserName);
             Assert.Equal("secret", handle.Account.Value.StrPaswd);
+            Assert.Equal(new[] { false, true, true, true }, handle.Flags);
         }
 
         [Fact]
